@@ -16,6 +16,7 @@ namespace AlriLia.Views
         private TextBox _searchBox;
         private DataGrid _cartGrid;
         private TextBlock _totalBlock;
+        private ComboBox _customerBox;
         private List<SalesItem> _cart = new List<SalesItem>();
         private int _selectedWarehouse = 1;
         
@@ -97,6 +98,7 @@ namespace AlriLia.Views
         
         private void LoadCustomers()
         {
+            _customerBox.ItemsSource = new CustomerRepository().GetAll();
         }
         
         private void SearchProducts(string search)
@@ -162,6 +164,10 @@ namespace AlriLia.Views
                 Margin = new Thickness(0, 0, 0, 16)
             };
             panel.Children.Add(cartTitle);
+
+            panel.Children.Add(new TextBlock { Text = "العميل (اتركه فارغاً للبيع النقدي)", Margin = new Thickness(0, 0, 0, 4) });
+            _customerBox = new ComboBox { DisplayMemberPath = "Name", Margin = new Thickness(0, 0, 0, 12) };
+            panel.Children.Add(_customerBox);
             
             var cartGrid = new DataGrid
             {
@@ -222,7 +228,7 @@ namespace AlriLia.Views
             var invoice = new SalesInvoice
             {
                 InvoiceNumber = new SalesRepository().GenerateInvoiceNumber(),
-                CustomerId = null,
+                CustomerId = (_customerBox.SelectedItem as Customer)?.Id,
                 InvoiceDate = DateTime.Now,
                 Subtotal = 0,
                 DiscountPercent = 0,
@@ -255,6 +261,7 @@ namespace AlriLia.Views
                 _cart.Clear();
                 cartGrid.ItemsSource = null;
                 totalBlock.Text = "الإجمالي: 0.00";
+                _customerBox.SelectedItem = null;
             }
             catch (Exception ex)
             {

@@ -169,6 +169,69 @@ namespace AlriLia.Tests
         }
 
         [Fact]
+        public void ItemsAreAddedAndListedWithTheirStock()
+        {
+            var repo = new ItemRepository();
+            repo.Create(new Item { NameAr = "فيتامين سي", Barcode = "900", SellPrice = 35.75 });
+            new BatchRepository().Create("900", "L1", new DateTime(2027, 3, 1), 6);
+            var item = Assert.Single(repo.GetAll());
+            Assert.Equal(new object[] { "فيتامين سي", "900", 35.75, 6 }, new object[] { item.NameAr, item.Barcode, item.SellPrice, item.TotalStock });
+        }
+
+        [Fact]
+        public void BatchesGoByBarcodeIntoTheWarehouseThatThePointOfSaleSellsFrom()
+        {
+            var batches = new BatchRepository();
+            long itemId = AddItemWithBatches("أسبرين", "777");
+            batches.Create("777", "A-1", new DateTime(2027, 5, 31), 20);
+            var error = Assert.Throws<InvalidOperationException>(() => batches.Create("000", "A-2", new DateTime(2027, 5, 31), 5));
+            Assert.Contains("000", error.Message);
+
+            var batch = Assert.Single(batches.GetAll());
+            Assert.Equal(new object[] { "أسبرين", "A-1", new DateTime(2027, 5, 31), 20 }, new object[] { batch.ItemName, batch.BatchNumber, batch.ExpiryDate, batch.Quantity });
+            var warehouse = Convert.ToInt32(new WarehouseRepository().GetAll()[0]["id"]);
+            var cart = new List<SalesItem> { new SalesItem { ItemId = (int)itemId, ItemName = "أسبرين", Quantity = 20 } };
+            new SalesRepository().Create(Invoice(0), cart, 1, warehouse);
+            Assert.Equal(0, batches.GetAll()[0].Quantity);
+        }
+
+        [Fact]
+        public void CustomersAreAddedAndASaleToOneIsListedUnderTheirName()
+        {
+            var customers = new CustomerRepository();
+            customers.Create(new Customer { Name = "أحمد علي", Phone = "0100", Address = "القاهرة" });
+            var customer = Assert.Single(customers.GetAll());
+            Assert.Equal("القاهرة", customer.Address);
+
+            var sales = new SalesRepository();
+            var toCustomer = Invoice(10);
+            toCustomer.CustomerId = customer.Id;
+            sales.Create(toCustomer, new List<SalesItem>(), 1, 1);
+            sales.Create(Invoice(20), new List<SalesItem>(), 1, 1);
+
+            var listed = sales.GetAll();
+            Assert.Equal(new[] { "INV-000002", "INV-000001" }, listed.Select(i => i.InvoiceNumber));
+            Assert.Equal(new[] { null, "أحمد علي" }, listed.Select(i => i.CustomerName));
+            Assert.Equal(new int?[] { null, customer.Id }, listed.Select(i => i.CustomerId));
+        }
+
+        [Fact]
+        public void DashboardCountsTodaysInvoicesAndTheBatchesExpiringWithinThirtyDays()
+        {
+            var sales = new SalesRepository();
+            sales.Create(Invoice(114), new List<SalesItem>(), 1, 1);
+            var yesterday = Invoice(500);
+            yesterday.InvoiceDate = DateTime.Today.AddDays(-1);
+            sales.Create(yesterday, new List<SalesItem>(), 1, 1);
+            string Day(int offset) => DateTime.Today.AddDays(offset).ToString("yyyy-MM-dd");
+            AddItemWithBatches("شراب كحة", "55", Day(0), 1, Day(30), 2, Day(31), 3, Day(-1), 4);
+
+            var today = sales.GetForDay(DateTime.Today);
+            Assert.Equal(114.0, Assert.Single(today).Total);
+            Assert.Equal(new[] { 1, 2 }, new BatchRepository().GetExpiringWithin(30).Select(b => b.Quantity));
+        }
+
+        [Fact]
         public void BackupOpensWithTheSameRows()
         {
             string dest = Path.Combine(SQLiteConnection.DefaultBackupDirectory(), "test-backup.db");

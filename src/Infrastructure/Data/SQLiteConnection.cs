@@ -49,9 +49,12 @@ namespace AlriLia.Infrastructure.Data
             return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "backups");
         }
 
+        /// <summary>Copies the database file to dest; the file stays open here, so it is read with sharing.</summary>
         public static void BackupFileTo(string dest)
         {
-            File.Copy(DatabasePath, dest, true);
+            using (var source = new FileStream(DatabasePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            using (var target = File.Create(dest))
+                source.CopyTo(target);
         }
 
         public void EnsureSchema()

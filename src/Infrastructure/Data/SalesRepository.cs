@@ -6,7 +6,22 @@ namespace AlriLia.Infrastructure.Data
 {
     public class SalesRepository
     {
+        private const string SelectInvoices =
+            "SELECT s.*, c.name AS customer_name FROM sales_invoices s LEFT JOIN customers c ON c.id = s.customer_id ";
+
         private readonly SQLiteConnection _db = SQLiteConnection.GetInstance();
+
+        public List<SalesInvoice> GetAll()
+        {
+            return _db.Query<SalesInvoice>(SelectInvoices + "ORDER BY s.invoice_date DESC, s.id DESC");
+        }
+
+        /// <summary>The invoices of one day, such as today's on the dashboard.</summary>
+        public List<SalesInvoice> GetForDay(DateTime day)
+        {
+            return _db.Query<SalesInvoice>(SelectInvoices + "WHERE date(s.invoice_date) = date(:day) ORDER BY s.id",
+                new Dictionary<string, object> { [":day"] = day });
+        }
 
         /// <summary>The next number after the highest in use: INV-000001, INV-000002, …</summary>
         public string GenerateInvoiceNumber()

@@ -80,7 +80,7 @@ namespace AlriLia.Views
                 }
                 try
                 {
-                    var role = vals.ContainsKey("role") ? vals["role"] : "cashier";
+                    var role = vals["role"] != "" ? vals["role"] : "cashier";
                     var repo = new UserRepository();
                     repo.Create(vals["username"], vals["password"], vals["fullname"], role, null);
                     LoadData();

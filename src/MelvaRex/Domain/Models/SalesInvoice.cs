@@ -6,6 +6,7 @@ namespace AlriLia.Domain.Models
     {
         public string InvoiceNumber { get; set; }
         public int? CustomerId { get; set; }
+        public string CustomerName { get; set; }
         public DateTime InvoiceDate { get; set; }
         public double Subtotal { get; set; }
         public double DiscountPercent { get; set; }
