@@ -24,7 +24,7 @@ namespace AlriLia.Infrastructure.Data
         private static SQLiteConnection _instance;
         private readonly IntPtr _db;
 
-        public static string DatabasePath
+        private static string DatabasePath
         {
             get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "alrilia.db"); }
         }
