@@ -33,6 +33,9 @@ namespace AlriLia
             catch (Exception ex)
             {
                 ReportError("STARTUP", ex);
+                MessageBox.Show("تعذر فتح قاعدة البيانات:" + Environment.NewLine + ex.Message,
+                    "MelvaRex", MessageBoxButton.OK, MessageBoxImage.Error);
+                Shutdown();
                 return;
             }
 
@@ -41,8 +44,8 @@ namespace AlriLia
         }
 
         /// <summary>
-        /// Aktualisierung: Konten, die noch einen alten Hash haben, werden auf den aktuellen Hash umgestellt.
-        /// Das Passwort wird aus dem Benutzernamen bzw. der Rolle abgeleitet.
+        /// Aktualisierung: Konten, die noch einen alten Hash haben, werden auf den aktuellen Hash umgestellt,
+        /// wenn der alte Hash zu dem aus dem Benutzernamen bzw. der Rolle abgeleiteten Passwort passt.
         /// </summary>
         private void MigrateLegacyPasswords()
         {
@@ -54,6 +57,7 @@ namespace AlriLia
                 {
                     if (!PasswordHelper.IsLegacyHash(u.PasswordHash)) continue;
                     string secret = PasswordFor(u.Username, u.Role);
+                    if (!PasswordHelper.VerifyPassword(secret, u.PasswordHash)) continue;
                     db.Update("users",
                         new Dictionary<string, object> { ["password_hash"] = PasswordHelper.HashPassword(secret) },
                         "id = :id", new Dictionary<string, object> { [":id"] = u.Id });

@@ -13,6 +13,7 @@ namespace AlriLia
         public LoginWindow()
         {
             InitializeComponent();
+            TxtUsername.Text = AlriLia.Properties.Settings.Default.SavedUsername;
         }
 
         private void BtnLogin_Click(object sender, RoutedEventArgs e)

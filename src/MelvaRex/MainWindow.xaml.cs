@@ -39,7 +39,7 @@ namespace AlriLia
                 }
                 else
                 {
-                    ShowMainInterface();
+                    ShowLogin();
                 }
             }
         }

@@ -27,6 +27,8 @@ namespace AlriLia.Tests
             var users = new UserRepository().GetAll();
             Assert.Equal(new[] { "admin", "pharmacist", "cashier", "accountant" }, users.Select(u => u.Role));
             Assert.All(users, u => Assert.True(PasswordHelper.IsLegacyHash(u.PasswordHash)));
+            Assert.True(PasswordHelper.VerifyPassword("pharmacist123", users[1].PasswordHash));
+            Assert.False(PasswordHelper.VerifyPassword("admin123", users[1].PasswordHash));
 
             string hash = PasswordHelper.HashPassword("pharmacist123");
             Assert.False(PasswordHelper.IsLegacyHash(hash));

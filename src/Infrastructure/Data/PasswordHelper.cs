@@ -1,11 +1,12 @@
 using System;
 using System.Security.Cryptography;
+using System.Text;
 
 namespace AlriLia.Infrastructure.Data
 {
     /// <summary>
     /// Salted PBKDF2 hashes, stored as "PBKDF2$iterations$salt$hash" (Base64).
-    /// Any other stored value is a legacy hash.
+    /// Any other stored value is a legacy hash: unsalted SHA-256 in hex.
     /// </summary>
     public static class PasswordHelper
     {
@@ -29,10 +30,16 @@ namespace AlriLia.Infrastructure.Data
         public static bool VerifyPassword(string password, string hash)
         {
             if (IsLegacyHash(hash))
-                return false;
+                return string.Equals(hash, LegacyHash(password), StringComparison.OrdinalIgnoreCase);
             var parts = hash.Split('$');
             byte[] actual = Derive(password, Convert.FromBase64String(parts[2]), int.Parse(parts[1]));
             return Convert.ToBase64String(actual) == parts[3];
+        }
+
+        private static string LegacyHash(string password)
+        {
+            using (var sha = SHA256.Create())
+                return BitConverter.ToString(sha.ComputeHash(Encoding.UTF8.GetBytes(password))).Replace("-", "");
         }
 
         private static byte[] Derive(string password, byte[] salt, int iterations)
