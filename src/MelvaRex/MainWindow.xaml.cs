@@ -5,7 +5,6 @@ using System.Windows.Shapes;
 using AlriLia.Domain.Models;
 using AlriLia.Infrastructure.Data;
 using AlriLia.Views;
-using AlriLia;
 
 namespace AlriLia
 {

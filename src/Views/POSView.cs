@@ -254,7 +254,7 @@ namespace AlriLia.Views
             try
             {
                 var salesRepo = new SalesRepository();
-                long invoiceId = salesRepo.Create(invoice, _cart, _user.Id, _selectedWarehouse);
+                salesRepo.Create(invoice, _cart, _user.Id, _selectedWarehouse);
 
                 MessageBox.Show($"تم حفظ الفاتورة بنجاح\nرقم الفاتورة: {invoice.InvoiceNumber}", "نجاح", MessageBoxButton.OK, MessageBoxImage.Information);
                 
